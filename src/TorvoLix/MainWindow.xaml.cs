@@ -1,4 +1,4 @@
-using ArchiveOrderEditor;
+using static TorvoLix.ArchiveOrderEditor;
 using TorvoLix.Models;
 using TorvoLix.Requests;
 using TorvoLix.Tweaks;
@@ -844,8 +844,8 @@ namespace TorvoLix
         }
 
         /// <summary>
-        /// The result is true for OK/Yes, false for No, and null for Cancel or closing the window.
-        /// Callers that test "== false" therefore treat a closed window like Yes.
+        /// The result is true for OK/Yes, false for No, and null for Cancel. A Yes/No question
+        /// closed without an answer gives false.
         /// </summary>
         private bool? ShowMessage(string message, string title, MessageBoxButton button = MessageBoxButton.OK)
         {
@@ -2024,7 +2024,7 @@ namespace TorvoLix
                 if (File.Exists(pluginsFile))
                     plugins = File.ReadAllLines(pluginsFile);
 
-                ArchiveOrderEditor.ArchiveOrderEditor editor = new ArchiveOrderEditor.ArchiveOrderEditor(plugins, CurrentStringValue("sResourceIndexFileList"), CurrentStringValue("sResourceArchive2List"), CurrentStringValue("SResourceArchiveList2"))
+                ArchiveOrderEditor editor = new ArchiveOrderEditor(plugins, CurrentStringValue("sResourceIndexFileList"), CurrentStringValue("sResourceArchive2List"), CurrentStringValue("SResourceArchiveList2"))
                 {
                     Owner = this,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner

@@ -439,8 +439,8 @@ namespace TorvoLix.Models
             {
                 try
                 {
-                    // Files are tried in order; once a file yields a value, the loop breaks. A
-                    // file that returns the default leaves CurrentValue equal to DefaultValue, so
+                    // Files are tried in order until one yields a value other than the default.
+                    // A file that returns the default leaves CurrentValue equal to DefaultValue, so
                     // the next file is consulted.
                     if (CurrentValue is null || CurrentValue == DefaultValue)
                     { 
@@ -456,7 +456,6 @@ namespace TorvoLix.Models
                                 CurrentValue = CurrentValueF.ToString();
                             }
                         }
-                        break;
                     }
                 }
                 catch (Exception ex)

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace TorvoLix
+{
+    public static class CopyHelper
+    {
+        public static void Copy(string text)
+        {
+            Clipboard.SetText(text);
+        }
+    }
+}
