@@ -369,7 +369,7 @@ namespace TorvoLix
         {
             if (Directory.Exists(ThisGame.BackupDir) && !force)
                 return false;
-            string backupDir = force ? PathCombine(ThisGame.BackupDir, DateTime.Now.ToString("dd-mm-yyyy-hh-MM-ss")) : ThisGame.BackupDir;
+            string backupDir = force ? PathCombine(ThisGame.BackupDir, DateTime.Now.ToString("dd-MM-yyyy-HH-mm-ss")) : ThisGame.BackupDir;
             int failedToBackup = 0;
             if (!Directory.Exists(backupDir))
             {
@@ -748,6 +748,8 @@ namespace TorvoLix
                 e.Cancel = true;
                 (sender as DataGrid).CancelEdit(DataGridEditingUnit.Cell);
             }
+            else if (Properties.Settings.Default.ShowSaveCompleted)
+                this.ShowMessage("Your change has been saved.", "Save Completed", MessageBoxButton.OK);
         }
 
         private void ClearFilter_Click(object sender, RoutedEventArgs e)
@@ -822,6 +824,7 @@ namespace TorvoLix
                     // ahead, which blocks submissions for about a day.
                     SubmitCounts = 20;
                     LastSubmit = DateTime.Now.AddDays(1);
+                    return;
                 }
                 if (enteredText == currentText)
                 {
@@ -1664,9 +1667,7 @@ namespace TorvoLix
        {
         if (selectedRow == null) { this.ShowMessage("Somehow the selected item couldn't be found. Please try again", "Edit Row Not Found", MessageBoxButton.OK); return false; }
 
-        // The row is found by Name alone, so the first setting with that name wins even if another
-        // section has the same name.
-        int rowIndex = ThisGame.GameSettings.FindIndex(x => x.Name == selectedRow.Name);
+        int rowIndex = ThisGame.GameSettings.FindIndex(x => x.Name == selectedRow.Name && x.Section == selectedRow.Section);
         if (rowIndex == -1) return false;
 
 

@@ -129,11 +129,7 @@ namespace TorvoLix.Models
         public string BinaryFullPath => PathCombine(InstallDir, GameBinary);
         public string LauncherFullPath => PathCombine(InstallDir, LauncherExe);
 
-        /// <summary>
-        /// The hh format is the 12-hour clock with no AM/PM marker, so an export at 14:05 and one
-        /// at 02:05 on the same day share the same hour text.
-        /// </summary>
-        public string ExportOutputFileName => $"{Game}_Modified_{DateTime.Now.ToString("dd.MM.yyyy_hh.mm.ss")}.cfg";
+        public string ExportOutputFileName => $"{Game}_Modified_{DateTime.Now.ToString("dd.MM.yyyy_HH.mm.ss")}.cfg";
 
         public string ExportOutputFilterString => Name + " exported cfg File|*.cfg;";
 
@@ -174,14 +170,12 @@ namespace TorvoLix.Models
                         return Settings.Default.SkyrimAE_BinaryToRun;
                     default:
                         // For games without a stored choice, the first entry of ExeNames that
-                        // exists under the install folder wins, otherwise the last entry. The
-                        // check uses Directory.Exists, so it matches only entries that are
-                        // folders.
+                        // exists under the install folder wins, otherwise the last entry.
                         if (InstallDir is not null)
                         {
                             foreach (var e in ExeNames)
                             {
-                                if (Directory.Exists(Path.Combine(InstallDir, e)))
+                                if (File.Exists(Path.Combine(InstallDir, e)))
                                     return e;
                             }
                         }
