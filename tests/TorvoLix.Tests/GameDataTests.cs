@@ -10,14 +10,18 @@ namespace TorvoLix.Tests
     [Collection("GameData")]
     public class GameDataTests
     {
+        private static List<IniDefinition> ReadDefinitions(string json)
+        {
+            using (var reader = File.OpenRead(@"GameData\" + json))
+                return JsonSerializer.Deserialize<List<IniDefinition>>(reader);
+        }
+
         [Theory]
         [InlineData("Fallout4.json", "Fallout4.ini", "Fallout4Prefs.ini")]
         [InlineData("Starfield.json", "StarfieldCustom.ini", "StarfieldPrefs.ini")]
         public void Definitions_ReadAsTheGridReadsThem(string json, string mainIni, string prefsIni)
         {
-            List<IniDefinition> definitions;
-            using (var reader = File.OpenRead(@"GameData\" + json))
-                definitions = JsonSerializer.Deserialize<List<IniDefinition>>(reader);
+            var definitions = ReadDefinitions(json);
             Assert.NotEmpty(definitions);
             foreach (var definition in definitions)
             {
@@ -30,9 +34,7 @@ namespace TorvoLix.Tests
         [Fact]
         public void Fallout4_HoldsTheArchiveListsTheEditorWrites()
         {
-            List<IniDefinition> definitions;
-            using (var reader = File.OpenRead(@"GameData\Fallout4.json"))
-                definitions = JsonSerializer.Deserialize<List<IniDefinition>>(reader);
+            var definitions = ReadDefinitions("Fallout4.json");
             foreach (var name in new[] { "sResourceIndexFileList", "sResourceArchive2List", "SResourceArchiveList2" })
                 Assert.Contains(definitions, x => x.Name == name && x.Section == "Archive");
         }
