@@ -459,6 +459,8 @@ namespace TorvoLix
             ThisGame.UserDir = Properties.Settings.Default.IniLocation;
             
             log.ConfigDir = ThisGame.UserDir;
+            ThisGame._customCfg = null;
+            ThisGame._PrefCfg = null;
 
             await ReadAll(true);
         }
@@ -1246,6 +1248,7 @@ namespace TorvoLix
                 return;
             ThisGame.InstallDir = folderBrowser.SelectedPath;
             Properties.Settings.Default.Save();
+            ThisGame._PresetCfg = null;
             await ReadAll(true);
         }
 
@@ -2069,7 +2072,7 @@ namespace TorvoLix
             ShowOverlay("Drop file here to import");
         }
 
-        private void Window_Drop(object sender, DragEventArgs e)
+        private async void Window_Drop(object sender, DragEventArgs e)
         {
             try
             {
@@ -2079,6 +2082,7 @@ namespace TorvoLix
                 var file = (string[])e.Data.GetData(DataFormats.FileDrop);
                 if (file.Length == 0) return;
                 Import(file.First());
+                await ReadAll(true);
             }
             catch (Exception ex)
             {
