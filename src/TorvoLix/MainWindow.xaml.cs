@@ -628,6 +628,8 @@ namespace TorvoLix
             catch (Exception ex)
             {
                 log.W(ex.Message);
+                if (showMessage)
+                    this.ShowMessage("Unable to check for updates: " + ex.Message, "Update check failed", MessageBoxButton.OK);
             }
             finally
             {
@@ -981,7 +983,7 @@ namespace TorvoLix
                         // setting bound to both files is listed under each.
                         var list = ThisGame.GameSettings.Where(x => x.Files.Find(y => y.Path.ToUpperInvariant().EndsWith(file.ToUpperInvariant())) != null);
                         if (!list.Any()) continue;
-                        list.OrderBy(x => x.Section);
+                        list = list.OrderBy(x => x.Section);
                         str.WriteLine($"From: {file}");
                         str.WriteLine("----------------");
                         string currentSection = string.Empty;
@@ -1367,10 +1369,11 @@ namespace TorvoLix
                 .Select(cfg => new ConfigFileInfo { Name = cfg, P = Process.Start(cfg) }).ToList();
 
             // The worker waits for each opened editor in turn and re-locks its file after it
-            // closes. Completion then reloads all settings.
+            // closes. A file handed to an editor that is already running gives no process, so it
+            // is re-locked at once. Completion then reloads all settings.
             foreach (var P in processes)
             {
-                P.P.WaitForExit();
+                P.P?.WaitForExit();
                 SetReadOnly(P.Name);
             }
         }
@@ -1528,7 +1531,9 @@ namespace TorvoLix
                 return false;
             // The whole definition file is read before any ItemInfo is built, because every item
             // reads the same IniDictionary.
-            var items = await JsonSerializer.DeserializeAsync<List<IniDefinition>>(File.OpenRead(filename));
+            List<IniDefinition> items;
+            using (var stream = File.OpenRead(filename))
+                items = await JsonSerializer.DeserializeAsync<List<IniDefinition>>(stream);
 
             ConcurrentBag<ItemInfo> itemList = new ConcurrentBag<ItemInfo>();
 
@@ -1670,7 +1675,7 @@ namespace TorvoLix
        {
         if (selectedRow == null) { this.ShowMessage("Somehow the selected item couldn't be found. Please try again", "Edit Row Not Found", MessageBoxButton.OK); return false; }
 
-        int rowIndex = ThisGame.GameSettings.FindIndex(x => x.Name == selectedRow.Name && x.Section == selectedRow.Section);
+        int rowIndex = ThisGame.GameSettings.FindIndex(x => x.Name == selectedRow.Name && x.Section == selectedRow.Section && x.Files.Select(y => y.Path).SequenceEqual(selectedRow.Files.Select(y => y.Path)));
         if (rowIndex == -1) return false;
 
 
@@ -1815,11 +1820,11 @@ namespace TorvoLix
                         InitialDirectory = Directory.Exists(Location.Text) ? Location.Text : Environment.GetFolderPath(Environment.SpecialFolder.Personal)
 
                     };
-                    FileBrowser.Filter = ThisGame.ExportOutputFilterString;
+                    folderBrowser.Filter = ThisGame.ExportOutputFilterString;
 
-                    bool? result = FileBrowser.ShowDialog(this);
+                    bool? result = folderBrowser.ShowDialog(this);
                     if (result != true) return;
-                    dropFile = FileBrowser.FileName;
+                    dropFile = folderBrowser.FileName;
                 }
 
                 string importResultsFile = "Import_Results.log";
@@ -2296,10 +2301,11 @@ namespace TorvoLix
 
         private void bw_StartLauncherAsync(object sender, RunWorkerCompletedEventArgs e)
         {
-            Dispatcher.BeginInvoke(new Action(() => {
+            Dispatcher.BeginInvoke(new Action(async () => {
 
                 Overlay.Visibility = Visibility.Hidden;
-                ReadAll(true);
+                SetReadOnlyOnAllCfgs();
+                await ReadAll(true);
                 WindowState = WindowState.Normal;
             }));
         }

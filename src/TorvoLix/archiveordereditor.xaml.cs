@@ -167,6 +167,8 @@ namespace TorvoLix
 
                 var sourceIndex = dropParent.Items.IndexOf(source);
                 var targetIndex = dropParent.Items.IndexOf(target);
+                // An item from another list, or data from outside, is not in this list.
+                if (sourceIndex == -1) return;
 
 
                 Move(source, sourceIndex, targetIndex);
@@ -336,7 +338,7 @@ namespace TorvoLix
             if (selectedItem == null) return;
             if (selectedItem.Name.StartsWith("#")) return;
             // Acts only on names without the prefix; a second "#" is never added.
-            edit(selectedItem, "#" + selectedItem.Name, true);
+            edit(selectedItem, "#" + selectedItem.Name, false);
         }
         private bool? ShowMessage(string message, string title, MessageBoxButton button = MessageBoxButton.OK)
         {

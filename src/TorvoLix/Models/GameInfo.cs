@@ -287,7 +287,7 @@ namespace TorvoLix.Models
         /// </summary>
         public List<string> AllCfgs => new() { CustomIniFullPath, PrefsIniFullPath, GameDirPrefsIniFullPath };
         public Ini.IniFile _GameDirPrefCfg;
-        public Ini.IniFile GameDirPrefCfg => _GameDirPrefCfg ?? (_GameDirPrefCfg = new Ini.IniFile(MainINI));
+        public Ini.IniFile GameDirPrefCfg => _GameDirPrefCfg ?? (_GameDirPrefCfg = new Ini.IniFile(GameDirPrefsIniFullPath));
         public bool Switching { get; set; } = false;
         public Ini.IniFile _customCfg;
         
