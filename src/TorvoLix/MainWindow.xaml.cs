@@ -31,7 +31,7 @@ namespace TorvoLix
     /// </summary>
     public partial class MainWindow : Window
     {
-        private WindowResizer ob;
+        private WindowResizer windowResizer;
 
         static Dictionary<string, string> Descriptions = new Dictionary<string, string>();
         public static GameInfo ThisGame;
@@ -110,7 +110,7 @@ namespace TorvoLix
             IsChild = isChild;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             Application.Current.DispatcherUnhandledException += DispatcherUnhandledException;
-            ob = new WindowResizer(this);
+            windowResizer = new WindowResizer(this);
             InitializeComponent();
 
         }
@@ -943,23 +943,23 @@ namespace TorvoLix
         private void DisplayResizeCursor(object sender, MouseEventArgs e)
         {
             ((System.Windows.Shapes.Rectangle)sender).Opacity = 100;
-            ob.displayResizeCursor(sender);
+            windowResizer.displayResizeCursor(sender);
         }
 
         private void ResetCursor(object sender, MouseEventArgs e)
         {
             ((System.Windows.Shapes.Rectangle)sender).Opacity = 0;
-            ob.resetCursor();
+            windowResizer.resetCursor();
         }
 
         private void Resize(object sender, MouseButtonEventArgs e)
         {
-            ob.resizeWindow(sender);
+            windowResizer.resizeWindow(sender);
             SaveSize();
         }
         private void Drag(object sender, MouseButtonEventArgs e)
         {
-            ob.dragWindow();
+            windowResizer.dragWindow();
         }
 
         private void ExportModified_Click(object sender, RoutedEventArgs e)

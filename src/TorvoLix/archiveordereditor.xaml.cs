@@ -61,7 +61,7 @@ namespace TorvoLix
             public Boolean isEnabled { get; set; }
         }
 
-        private WindowResizer ob;
+        private WindowResizer windowResizer;
 
         private void Generate(string name, string[] value, ListBox box, Boolean plugins)
         {
@@ -118,7 +118,7 @@ namespace TorvoLix
         {
             InitializeComponent();
 
-            ob = new WindowResizer(this);
+            windowResizer = new WindowResizer(this);
             Generate("Plugins", loadOrder, lbox_LoadOrder, true);
             Generate("sResourceIndexFileList", sResourceIndexFileList.Split(','), lbox_sResourceIndexFileList, false);
             Generate("sResourceArchive2List", sResourceArchive2List.Split(','), lbox_sResourceArchive2List, false);
@@ -265,13 +265,13 @@ namespace TorvoLix
         private void DisplayResizeCursor(object sender, MouseEventArgs e)
         {
             ((Rectangle)sender).Opacity = 100;
-            ob.displayResizeCursor(sender);
+            windowResizer.displayResizeCursor(sender);
         }
 
         private void ResetCursor(object sender, MouseEventArgs e)
         {
             ((Rectangle)sender).Opacity = 0;
-            ob.resetCursor();
+            windowResizer.resetCursor();
         }
 
         private Item getSelectedItem()
