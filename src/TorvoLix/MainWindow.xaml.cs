@@ -1181,7 +1181,7 @@ namespace TorvoLix
                     return path;
             }
 
-            var folderBrowser = new OpenFileDialog
+            var fileBrowser = new OpenFileDialog
             {
                 DefaultExt = "exe",
                 InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
@@ -1191,9 +1191,9 @@ namespace TorvoLix
 
             log.W("Asking user to locate the directory manually");
             this.ShowMessage($"Unable to detect Game Install directory. Press OK and choose a location for {ThisGame.Name}", "Error!", MessageBoxButton.OK);
-            bool? b = folderBrowser.ShowDialog();
+            bool? result = fileBrowser.ShowDialog();
             // Cancelling the dialog returns null, so InstallDir can end up null.
-            return b == true ? Path.GetDirectoryName(folderBrowser.FileName) : null;
+            return result == true ? Path.GetDirectoryName(fileBrowser.FileName) : null;
         }
 
         private void RemoveReadOnlyOnAllCfgs()
@@ -1366,15 +1366,15 @@ namespace TorvoLix
             List<string> cfgs = e.Argument == null ? ThisGame.AllCfgs : e.Argument as List<string>;
             var processes = cfgs
                 .Where(cfg => File.Exists(cfg))
-                .Select(cfg => new ConfigFileInfo { Name = cfg, P = Process.Start(cfg) }).ToList();
+                .Select(cfg => new ConfigFileInfo { Name = cfg, Process = Process.Start(cfg) }).ToList();
 
             // The worker waits for each opened editor in turn and re-locks its file after it
             // closes. A file handed to an editor that is already running gives no process, so it
             // is re-locked at once. Completion then reloads all settings.
-            foreach (var P in processes)
+            foreach (var config in processes)
             {
-                P.P?.WaitForExit();
-                SetReadOnly(P.Name);
+                config.Process?.WaitForExit();
+                SetReadOnly(config.Name);
             }
         }
         public void PlayGame(string installDir, bool exitAfterLaunch)
@@ -1585,17 +1585,17 @@ namespace TorvoLix
             ThisGame.IniDictionary.Add(PresetCombo.SelectedString("Ultra.ini"), new() { ThisGame.iniPresetCfg });
         }
 
-        private void Filter(object Sender)
+        private void Filter(object sender)
         {
             try
             {
                 var cv = CollectionViewSource.GetDefaultView(INIDataGrid.ItemsSource);
-                TextBox sender = FilterInput;
+                TextBox filterBox = FilterInput;
                 string filter = string.Empty;
 
-                if (sender == null)
+                if (filterBox == null)
                     return;
-                filter = sender.Text;
+                filter = filterBox.Text;
 
                 // With empty text and both check boxes off, the view filter is removed entirely.
                 if ((string.IsNullOrEmpty(filter?.Trim()) && Filter_Description.IsChecked == false && Filter_Modified.IsChecked == false))
@@ -1701,28 +1701,28 @@ namespace TorvoLix
             // The placeholder "UNKNOWN VALUE" is never written. It always removes the key.
             if (value == "UNKNOWN VALUE") delete = true;
 
-            bool isValidVal = false;
-        // The first letter of the name decides the numeric check. isValidVal becomes true when
+            bool isInvalidValue = false;
+        // The first letter of the name decides the numeric check. isInvalidValue becomes true when
         // parsing fails, and that triggers the confirmation prompt. For 'u', only the text before
         // the first ';' is parsed, so "5;note" passes as 5.
         switch (cmd.First())
         {
             case 'f':
-                if (!double.TryParse(value, out double test)) isValidVal = true;
+                if (!double.TryParse(value, out double test)) isInvalidValue = true;
                     break;
             case 'b':
             case 'i':
-                if (!int.TryParse(value, out int testint)) isValidVal = true;
+                if (!int.TryParse(value, out int testint)) isInvalidValue = true;
                     break;
             case 'u':
-                if (!uint.TryParse(value.Split(new char[] { ';' }).First().Trim(), out uint test2)) isValidVal = true;
+                if (!uint.TryParse(value.Split(new char[] { ';' }).First().Trim(), out uint test2)) isInvalidValue = true;
                     break;
             default:
-                    isValidVal = false;
+                    isInvalidValue = false;
                     break;
         }
 
-    if (isValidVal)
+    if (isInvalidValue)
     {
         var result = this.ShowMessage($"The entered value: {value} is non-numerical and {cmd} is a numerical field only. Are you sure you want to continue?", $"Number was expected for {cmd}", MessageBoxButton.YesNo);
         if (result == false) return false;
@@ -1814,17 +1814,17 @@ namespace TorvoLix
 
                 if (fileDrop == null)
                 {
-                    var folderBrowser = new OpenFileDialog
+                    var fileBrowser = new OpenFileDialog
                     {
                         DefaultExt = "cfg",
                         InitialDirectory = Directory.Exists(Location.Text) ? Location.Text : Environment.GetFolderPath(Environment.SpecialFolder.Personal)
 
                     };
-                    folderBrowser.Filter = ThisGame.ExportOutputFilterString;
+                    fileBrowser.Filter = ThisGame.ExportOutputFilterString;
 
-                    bool? result = folderBrowser.ShowDialog(this);
+                    bool? result = fileBrowser.ShowDialog(this);
                     if (result != true) return;
-                    dropFile = folderBrowser.FileName;
+                    dropFile = fileBrowser.FileName;
                 }
 
                 string importResultsFile = "Import_Results.log";
@@ -2084,9 +2084,9 @@ namespace TorvoLix
                 bool? result = this.ShowMessage($"You're about to apply all the configuration settings inside of this file. Proceed?", "File Drop Detected", MessageBoxButton.YesNo);
                 if (result == false) return;
                 // Only the first dropped file is imported.
-                var file = (string[])e.Data.GetData(DataFormats.FileDrop);
-                if (file.Length == 0) return;
-                Import(file.First());
+                var files = (string[])e.Data.GetData(DataFormats.FileDrop);
+                if (files.Length == 0) return;
+                Import(files.First());
                 await ReadAll(true);
             }
             catch (Exception ex)
@@ -2258,13 +2258,13 @@ namespace TorvoLix
         }
         private void StartBethesdaLauncherAsync()
         {
-            string regPath = Path.Combine(ThisGame.InstallDir, "Fallout4Launcher.exe");
+            string launcherPath = Path.Combine(ThisGame.InstallDir, "Fallout4Launcher.exe");
             // When this tool is installed as the launcher, the original Bethesda launcher is
             // opened from its backup name.
-            if (IsByTelsalor(regPath, out FileVersionInfo finfo))
-                regPath = regPath.Replace("Fallout4Launcher.exe", "Fallout4Launcher_Original.exe");
+            if (IsByTelsalor(launcherPath, out FileVersionInfo finfo))
+                launcherPath = launcherPath.Replace("Fallout4Launcher.exe", "Fallout4Launcher_Original.exe");
 
-            if (File.Exists(regPath))
+            if (File.Exists(launcherPath))
             {
                 WaitingLabel.Text = "Waiting for launcher to close";
                 Overlay.Visibility = Visibility.Visible;
@@ -2274,11 +2274,11 @@ namespace TorvoLix
                 bw.DoWork += new DoWorkEventHandler(bw_DoWorkLauncher);
 
                 // what to do when worker completes its task (notify the user)
-                bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_StartLauncherAsync);
-                bw.RunWorkerAsync(regPath);
+                bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_RunWorkerCompletedLauncher);
+                bw.RunWorkerAsync(launcherPath);
             }
             else
-                this.ShowMessage("Cannot locate " + regPath, "Bethesda Launcher Not found!", MessageBoxButton.OK);
+                this.ShowMessage("Cannot locate " + launcherPath, "Bethesda Launcher Not found!", MessageBoxButton.OK);
         }
 
 
@@ -2299,7 +2299,7 @@ namespace TorvoLix
             }
         }
 
-        private void bw_StartLauncherAsync(object sender, RunWorkerCompletedEventArgs e)
+        private void bw_RunWorkerCompletedLauncher(object sender, RunWorkerCompletedEventArgs e)
         {
             Dispatcher.BeginInvoke(new Action(async () => {
 

@@ -341,7 +341,7 @@ namespace TorvoLix.Models
     }
     public class ConfigFileInfo
     {
-        public Process P;    
+        public Process Process;    
         public string Name;
     }
     public class IniDefinition
@@ -405,7 +405,7 @@ namespace TorvoLix.Models
             Section = item.Section;
             // A null default becomes an empty string, so the string checks below never see null.
             DefaultValue = item.DefaultValue?.ToString() ?? string.Empty;
-            (var value, var isNumerical, var hasDecimal) = Helpers.ConvertToNum(Name, DefaultValue);
+            (var value, var isNumerical, _) = Helpers.ConvertToNum(Name, DefaultValue);
             IsNumerical = isNumerical;
             if (IsNumerical)
             {
@@ -417,16 +417,16 @@ namespace TorvoLix.Models
             }
             foreach(var f in item.Files)
             {
-                var value2 = f;
+                var fileName = f;
                 // The placeholder name "Preset.ini" stands for whichever preset file is passed in,
                 // and it marks the setting as a preset.
                 if (f == "Preset.ini")
                 {
                     IsPreset = true;
-                    value2 = presetFile;
+                    fileName = presetFile;
                 }
                 // File names missing from the dictionary are skipped without an error.
-                if (iniFiles.TryGetValue(value2, out var iniFile))
+                if (iniFiles.TryGetValue(fileName, out var iniFile))
                     Files.AddRange(iniFile);
             }
             foreach (var f in Files)
