@@ -141,7 +141,6 @@ namespace TorvoLix
                 && (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance
                  || Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
             {
-                var ls = sender as System.Windows.Controls.ListBox;
                 var lbi = FindVisualParent<ListBoxItem>(((DependencyObject)e.OriginalSource));
                 if (lbi != null)
                 {
@@ -157,9 +156,8 @@ namespace TorvoLix
 
         private void ListBoxItem_Drop(object sender, DragEventArgs e)
         {
-            if (sender is ListBoxItem)
+            if (sender is ListBoxItem targetItem)
             {
-                var targetItem = (ListBoxItem)sender;
                 var dropParent = FindParent<System.Windows.Controls.ListBox>(targetItem);
 
                 var source = e.Data.GetData(typeof(Item)) as Item;
@@ -250,8 +248,7 @@ namespace TorvoLix
 
         private void Remove_Click(object sender, RoutedEventArgs e)
         {
-            Item selectedItem = null;
-            selectedItem = getSelectedItem();
+            Item selectedItem = getSelectedItem();
             if (selectedItem != null) _thisList.Remove(selectedItem);
         }
 

@@ -242,7 +242,7 @@ namespace TorvoLix
         }
         private void setOverrideLauncherText()
         {
-            OverrideGameLauncherBtn.Content = IsByTelsalor(ThisGame.LauncherFullPath, out FileVersionInfo finfo) ? "Restore The Default Launcher" : "Set As The Default Launcher";
+            OverrideGameLauncherBtn.Content = IsByTelsalor(ThisGame.LauncherFullPath, out _) ? "Restore The Default Launcher" : "Set As The Default Launcher";
         }
         private void setTitle()
         {
@@ -494,8 +494,7 @@ namespace TorvoLix
 
         private void HighPriority_Checked(object sender, RoutedEventArgs e)
         {
-            bool? isChecked = HighPriority.IsChecked;
-            if (isChecked == CPU.IsPrioritySet(ThisGame.GameBinary, CPU.High))
+            if (HighPriority.IsChecked == CPU.IsPrioritySet(ThisGame.GameBinary, CPU.High))
             {
                 log.W("Looks like the priority button value matches the stored value. Doing nothing.");
                 return;
@@ -607,7 +606,6 @@ namespace TorvoLix
                     INIDataGrid.ItemsSource = ThisGame.GameSettings;
                 }
 
-                bool updateManifest = true;
                 // The local manifest is updated only when every requested download succeeded.
                 // After a failure the same update will be offered again.
                 if (updateInfo.DefinitionAvailable && !definitionUpdated)
@@ -621,8 +619,7 @@ namespace TorvoLix
                     return;
                 }
 
-                if(updateManifest)
-                    UpdateChecker.UpdateManifest(updateInfo.ServerManifest);
+                UpdateChecker.UpdateManifest(updateInfo.ServerManifest);
                 this.ShowMessage("The update has finished, enjoy!", "Updated To Latest Version", MessageBoxButton.OK);
             }
             catch (Exception ex)
@@ -809,8 +806,7 @@ namespace TorvoLix
                     SubmitCounts = 0;
                 }
             }
-            var y = INIDataGrid.SelectedItem;
-            if (y is ItemInfo item)
+            if (INIDataGrid.SelectedItem is ItemInfo item)
             {
                 if(string.IsNullOrEmpty(item?.Name))
                 {
@@ -1153,7 +1149,7 @@ namespace TorvoLix
             // uses64node selects the 64-bit or 32-bit registry view of HKLM.
             var HKLM = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, ThisGame.RegistryLocation.uses64node ? Microsoft.Win32.RegistryView.Registry64 : Microsoft.Win32.RegistryView.Registry32);
 
-            using (Microsoft.Win32.RegistryKey? key = HKLM.OpenSubKey(registryPath))
+            using (Microsoft.Win32.RegistryKey key = HKLM.OpenSubKey(registryPath))
             {
                 if (key != null)
                     installedLocation = key.GetValue(registryKey, "").ToString().Trim(new[] { '"' });
@@ -1708,14 +1704,14 @@ namespace TorvoLix
         switch (cmd.First())
         {
             case 'f':
-                if (!double.TryParse(value, out double test)) isInvalidValue = true;
+                if (!double.TryParse(value, out _)) isInvalidValue = true;
                     break;
             case 'b':
             case 'i':
-                if (!int.TryParse(value, out int testint)) isInvalidValue = true;
+                if (!int.TryParse(value, out _)) isInvalidValue = true;
                     break;
             case 'u':
-                if (!uint.TryParse(value.Split(new char[] { ';' }).First().Trim(), out uint test2)) isInvalidValue = true;
+                if (!uint.TryParse(value.Split(new char[] { ';' }).First().Trim(), out _)) isInvalidValue = true;
                     break;
             default:
                     isInvalidValue = false;
@@ -1845,7 +1841,6 @@ namespace TorvoLix
                     }
                     if (string.IsNullOrEmpty(dropFile)) return;
                     if (!File.Exists(dropFile)) return;
-                    char[] charsToRemove = { '[', ']' };
                     string currentSection = string.Empty;
                     string currentFile = string.Empty;
                     var lines = File.ReadAllLines(dropFile);
@@ -1930,7 +1925,7 @@ namespace TorvoLix
 
                             if (item.IsNumerical)
                             {
-                                (object _, bool valid, bool isValidNumber) = Helpers.ConvertToNum(item.Name, newValue);
+                                (_, _, bool isValidNumber) = Helpers.ConvertToNum(item.Name, newValue);
                                 if (!isValidNumber)
                                 {
                                     str.WriteLine("The value for " + item.Name + " is set to " + newValue + " but that's not valid for this data type. Skipping");
@@ -2155,7 +2150,7 @@ namespace TorvoLix
 
             // The launcher counts as this tool when its version-info CompanyName equals the name
             // checked in IsByTelsalor.
-            if (IsByTelsalor(launcherPath, out FileVersionInfo finfo))
+            if (IsByTelsalor(launcherPath, out _))
             {
                 //Restore to Normal launcher
                 if (!File.Exists(backupLauncher))
@@ -2201,7 +2196,7 @@ namespace TorvoLix
 
                 // If the backup slot holds this tool instead of the real launcher, it is removed
                 // so the real launcher can be moved into it.
-                if (IsByTelsalor(backupLauncher, out FileVersionInfo finfo2))
+                if (IsByTelsalor(backupLauncher, out _))
                     File.Delete(backupLauncher);
 
                 if (!File.Exists(backupLauncher))
@@ -2261,7 +2256,7 @@ namespace TorvoLix
             string launcherPath = Path.Combine(ThisGame.InstallDir, "Fallout4Launcher.exe");
             // When this tool is installed as the launcher, the original Bethesda launcher is
             // opened from its backup name.
-            if (IsByTelsalor(launcherPath, out FileVersionInfo finfo))
+            if (IsByTelsalor(launcherPath, out _))
                 launcherPath = launcherPath.Replace("Fallout4Launcher.exe", "Fallout4Launcher_Original.exe");
 
             if (File.Exists(launcherPath))

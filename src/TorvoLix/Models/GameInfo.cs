@@ -357,8 +357,7 @@ namespace TorvoLix.Models
         {
             Name = item.Element("Name").Value;
             Section = item.Element("Section").Value;
-            var xvaalue = item.Element("DefaultValue").Value;
-            DefaultValue = Helpers.ConvertToNum(Name, xvaalue).Item1;
+            DefaultValue = Helpers.ConvertToNum(Name, item.Element("DefaultValue").Value).Item1;
         }
         public IniDefinition(ItemInfo item)
         {
